@@ -1,0 +1,11 @@
+using System.Windows.Controls;
+
+namespace ProjectSaver.Views;
+
+public partial class SettingsView : UserControl
+{
+    public SettingsView()
+    {
+        InitializeComponent();
+    }
+}
