@@ -36,8 +36,8 @@ public partial class App : Application
         }
         else
         {
-            ShowMainWindow();
             StartWatching();
+            ShowMainWindow();
         }
     }
 
@@ -59,8 +59,8 @@ public partial class App : Application
         if (wizard.ShowDialog() == true)
         {
             _logService!.LogInfo("Setup wizard completed.");
-            ShowMainWindow();
             StartWatching();
+            ShowMainWindow();
         }
         else
         {

@@ -145,4 +145,20 @@ public class ViewModelTests : TestBase
         Assert.True(config.StartWithWindows);
         Assert.Equal(Path.Combine(Root, "elsewhere"), config.BackupDestination);
     }
+
+    [Fact]
+    public void LogsPageReadsTheLinesLogServiceWrites()
+    {
+        LogService.LogInfo("ProjectSaver started.");
+        LogService.LogBackup(new BackupRecord { SourcePath = "mix.wav", Success = true, DestinationPath = "d.zip" });
+        LogService.LogBackup(new BackupRecord { SourcePath = "mix.wav", ErrorMessage = "disk full" });
+
+        var logs = new LogsViewModel().Logs;
+
+        Assert.Equal(["INFO", "SUCCESS", "ERROR"], logs.Select(l => l.Status));
+        Assert.Equal(["ℹ\uFE0F", "✅", "❌"], logs.Select(l => l.Icon));
+        Assert.Equal("ProjectSaver started.", logs[0].Message);
+        Assert.Equal("BACKUP FAILED: \"mix.wav\" | Error: disk full", logs[2].Message);
+        Assert.Matches(@"^\d{4}-\d{2}-\d{2} \d{2}:\d{2}:\d{2}$", logs[0].Time);
+    }
 }

@@ -18,7 +18,7 @@ namespace ProjectSaver.ViewModels
 
         private void LoadLogs()
         {
-            var dir = AppDomain.CurrentDomain.BaseDirectory;
+            var dir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "ProjectSaver");
             var logFile = Path.Combine(dir, "backup_log.txt");
             
             if (File.Exists(logFile))
