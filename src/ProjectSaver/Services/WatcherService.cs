@@ -77,7 +77,7 @@ public class WatcherService
         }
         catch (Exception)
         {
-            // A failed backup is already logged by BackupService
+            // async void: an unexpected error must not end the app
         }
         finally
         {
