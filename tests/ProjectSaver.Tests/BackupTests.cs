@@ -61,6 +61,21 @@ public class BackupTests : TestBase
     }
 
     [Fact]
+    public async Task SameNamesBackedUpInTheSameSecondKeepTheirOwnArchives()
+    {
+        var other = Directory.CreateDirectory(Path.Combine(Watched, "other")).FullName;
+        File.WriteAllText(Path.Combine(other, "take.wav"), "the second take of the song");
+
+        var records = await Task.WhenAll(
+            BackupService.BackupFileAsync(WriteFile("take.wav", "the first take of the song")),
+            BackupService.BackupFileAsync(Path.Combine(other, "take.wav")));
+
+        Assert.All(records, r => Assert.True(r!.Success, r.ErrorMessage));
+        Assert.NotEqual(records[0]!.DestinationPath, records[1]!.DestinationPath);
+        Assert.Equal(2, Directory.GetFiles(Destination, "take_*.zip", SearchOption.AllDirectories).Length);
+    }
+
+    [Fact]
     public void FormatSizeUsesTheFittingUnit()
     {
         Assert.Equal("512 B", BackupStats.FormatSize(512));
@@ -86,11 +101,18 @@ public class BackupTests : TestBase
     }
 
     [Fact]
-    public void CorruptConfigIsReadAsTheDefaults()
+    public async Task ConfigFallsBackToTheDefaultsOnlyWhenCorrupt()
     {
+        // A destination that can't be reached now keeps the settings, and its backups fail
+        var config = ConfigService.Load();
+        config.BackupDestination = Path.Combine(WriteFile("drive.txt", "not a folder"), "backups");
+        ConfigService.Save(config);
+        Assert.Equal(Watched, Assert.Single(ConfigService.Load().WatchedFolders).Path);
+        Assert.False((await BackupService.BackupFileAsync(WriteFile("song.flp", "a melody that is long enough")))!.Success);
+
         File.WriteAllText(Path.Combine(Root, "ProjectSaver", "config.json"), "{ not json");
 
-        var config = ConfigService.Load();
+        config = ConfigService.Load();
 
         Assert.True(config.IsFirstRun);
         Assert.Empty(config.WatchedFolders);

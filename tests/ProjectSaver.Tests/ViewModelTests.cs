@@ -149,11 +149,14 @@ public class ViewModelTests : TestBase
     [Fact]
     public void LogsPageReadsTheLinesLogServiceWrites()
     {
+        var main = new MainViewModel(ConfigService, WatcherService, StatsService, NotificationService);
         LogService.LogInfo("ProjectSaver started.");
         LogService.LogBackup(new BackupRecord { SourcePath = "mix.wav", Success = true, DestinationPath = "d.zip" });
         LogService.LogBackup(new BackupRecord { SourcePath = "mix.wav", ErrorMessage = "disk full" });
 
-        var logs = new LogsViewModel().Logs;
+        main.NavigateCommand.Execute("Logs");
+        main.NavigateCommand.Execute("Logs");
+        var logs = ((LogsViewModel)main.CurrentView).Logs;
 
         Assert.Equal(["INFO", "SUCCESS", "ERROR"], logs.Select(l => l.Status));
         Assert.Equal(["ℹ\uFE0F", "✅", "❌"], logs.Select(l => l.Icon));

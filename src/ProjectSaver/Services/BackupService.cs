@@ -14,6 +14,7 @@ public class BackupService
     private readonly StatsService _statsService;
     private readonly NotificationService _notificationService;
     private readonly ConcurrentDictionary<string, DateTime> _cooldownTracker = new();
+    private readonly object _destinationLock = new();
 
     public event Action<BackupRecord>? BackupCompleted;
 
@@ -89,6 +90,13 @@ public class BackupService
             var ext = config.CompressionFormat == "targz" ? ".tar.gz" : ".zip";
             var destFileName = $"{nameWithoutExt}_{timestamp}{ext}";
             var destPath = Path.Combine(yearMonth, destFileName);
+            lock (_destinationLock)
+            {
+                // A name already backed up in this second gets _2, _3, ...; the empty file holds the name
+                for (var n = 2; File.Exists(destPath); n++)
+                    destPath = Path.Combine(yearMonth, $"{nameWithoutExt}_{timestamp}_{n}{ext}");
+                File.Create(destPath).Dispose();
+            }
 
             if (config.CompressionFormat == "targz")
             {

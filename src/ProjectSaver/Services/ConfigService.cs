@@ -51,12 +51,19 @@ public class ConfigService
                 // Ensure destination folder exists
                 if (!string.IsNullOrEmpty(result.BackupDestination))
                 {
-                    Directory.CreateDirectory(result.BackupDestination);
+                    try
+                    {
+                        Directory.CreateDirectory(result.BackupDestination);
+                    }
+                    catch (Exception)
+                    {
+                        // Unreachable for now (e.g. a removed drive): keep the settings, the backups report it
+                    }
                 }
 
                 return result;
             }
-            catch (Exception)
+            catch (JsonException)
             {
                 // If config is corrupt, return default
                 var defaultConfig = AppConfig.CreateDefault();

@@ -16,8 +16,9 @@ namespace ProjectSaver.ViewModels
             LoadLogs();
         }
 
-        private void LoadLogs()
+        public void LoadLogs()
         {
+            Logs.Clear();
             var dir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "ProjectSaver");
             var logFile = Path.Combine(dir, "backup_log.txt");
             

@@ -76,6 +76,8 @@ public partial class MainViewModel : ObservableObject
             _dashboardViewModel.RefreshStats();
         if (CurrentView == _archiveViewModel)
             _archiveViewModel.RefreshCommand.Execute(null);
+        if (CurrentView == _logsViewModel)
+            _logsViewModel.LoadLogs();
     }
 
     [RelayCommand]
