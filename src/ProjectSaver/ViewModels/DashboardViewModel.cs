@@ -31,7 +31,7 @@ namespace ProjectSaver.ViewModels
         public ObservableCollection<BackupRecord> BackupLogs { get; } = new();
 
         [ObservableProperty] private bool _systemNotifications = false;
-        [ObservableProperty] private bool _squeakCooldownEnabled = true;
+        [ObservableProperty] private bool _cooldownEnabled = true;
         [ObservableProperty] private bool _autoCompressZip = true;
         [ObservableProperty] private bool _timeStamping = true;
 
@@ -98,7 +98,7 @@ namespace ProjectSaver.ViewModels
 
             SystemNotifications = cfg.NotificationsEnabled;
             AutoCompressZip = cfg.CompressionFormat == "zip";
-            SqueakCooldownEnabled = cfg.CooldownMinutes > 0;
+            CooldownEnabled = cfg.CooldownMinutes > 0;
         }
     }
 }
