@@ -49,7 +49,7 @@ namespace ProjectSaver.ViewModels
             var stats = _statsService.Load();
             var cfg = _configService.Load();
 
-            int activeCount = System.Linq.Enumerable.Count(cfg.WatchedFolders, f => f.IsActive);
+            int activeCount = cfg.WatchedFolders.Count(f => f.IsActive);
             SystemStatusMessage = $"Monitoring and Securing {activeCount} Projects";
             HeaderLastBackupTime = stats.LastBackupTime == null ? "Last Backup: Never" : $"Last Backup: {Math.Round((DateTime.Now - stats.LastBackupTime.Value).TotalMinutes)} minutes ago";
 
@@ -76,8 +76,8 @@ namespace ProjectSaver.ViewModels
             LatestBackupTime = stats.LastBackupTime?.ToString("HH:mm") ?? "-";
 
             // Gauge angles mapping (0-180 degrees)
-            TotalSavedAngle = Math.Clamp((double)stats.TotalGBBackedUp / 100.0 * 180.0, 0, 180);
-            TotalBackupsAngle = Math.Clamp((double)stats.TotalFilesBackedUp / 1000.0 * 180.0, 0, 180);
+            TotalSavedAngle = Math.Clamp(stats.TotalGBBackedUp / 100.0 * 180.0, 0, 180);
+            TotalBackupsAngle = Math.Clamp(stats.TotalFilesBackedUp / 1000.0 * 180.0, 0, 180);
             
             if (stats.LastBackupTime.HasValue)
             {
@@ -91,7 +91,7 @@ namespace ProjectSaver.ViewModels
 
             // Logs
             BackupLogs.Clear();
-            foreach (var l in System.Linq.Enumerable.Take(stats.RecentBackups, 10))
+            foreach (var l in stats.RecentBackups.Take(10))
             {
                 BackupLogs.Add(l);
             }
